@@ -1,0 +1,8 @@
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+namespace Microsoft.Office.Interop.Word
+{
+	[TypeIdentifier("00020905-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Word.ApplicationEvents4_DocumentChangeEventHandler")]
+	public delegate void ApplicationEvents4_DocumentChangeEventHandler();
+} // Microsoft.Office.Interop.Word
