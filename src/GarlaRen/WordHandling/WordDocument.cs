@@ -1,15 +1,12 @@
 using System;
 using System.Diagnostics;
 using GarlaRen.PipeClient;
-using WordUtils;
 using System.Windows.Forms;
-using Utility;
 using Microsoft.Win32;
 
 using Word = Microsoft.Office.Interop.Word;
 
 using log4net;
-using GarlaRen.Logging;
 
 namespace GarlaRen.WordHandling
 {

@@ -141,7 +141,7 @@ namespace GarlaRen.WordHandling
                                         wordAppHandler.AgentConnection.sendFileEdited(document, Window.Handle);
                                     document.DocumentStatus = DocumentStatus.STATUS_EDITED;
                                 }
-                                else if (document.DocumentStatus == DocumentStatus.STATUS_UNDEFINED)
+                                else if (document.DocumentStatus == DocumentStatus.STATUS_EDITED)
                                 {
                                     document.DocumentStatus = DocumentStatus.STATUS_SAVED;
                                 }

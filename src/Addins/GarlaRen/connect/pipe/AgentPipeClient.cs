@@ -6,7 +6,6 @@ using System.Threading;
 using System.IO.Pipes;
 using System.Security.Principal;
 using System.IO;
-using GarlaRen.Connect.Util;
 using log4net;
 
 namespace GarlaRen.PipeClient

@@ -31,6 +31,7 @@ namespace GarlaRen.PipeClient
         {
             pipeClient.start();
             pipeServer.start();
+            sendAddinLoaded();
         }
 
         public void sendAddinLoaded()
@@ -105,6 +106,7 @@ namespace GarlaRen.PipeClient
 
         public void stop()
         {
+            sendAddinUnloaded();
             pipeClient.stop();
             pipeServer.stop();
         }
