@@ -39,7 +39,12 @@ namespace OfficeStandIn
         public void write(string path)
         {
             File.WriteAllBytes(path, content);
-            FullName = path;
+            if (path != FullName)
+            {
+                // Office renames the document and its windows at once
+                FullName = path;
+                renamed();
+            }
             Saved = true;
         }
 
@@ -111,10 +116,6 @@ namespace OfficeStandIn
                 return;
             }
             document.write(newPath == null ? document.FullName : Path.GetFullPath(newPath));
-            if (newPath != null)
-            {
-                document.renamed();
-            }
         }
 
         public void close(OfficeDocument document)

@@ -1,7 +1,10 @@
 // Stand-in for the Office program that loads the add-in: it creates Word, Excel or PowerPoint, creates
 // GarlaRen.Connect and calls what Office calls, opens the files given, then carries out typed actions.
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Runtime.Remoting;
+using System.Threading;
 using Extensibility;
 using GarlaRen;
 using Microsoft.Office.Core;
@@ -52,7 +55,35 @@ namespace OfficeStandIn
         public void quit()
         {
             ((IDTExtensibility2)AddIn).OnBeginShutdown(ref custom);
-            ((IDTExtensibility2)AddIn).OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+            // The Excel and PowerPoint handlers release the application, then Connect releases it again. Windows
+            // ignores a final release of an object already released; Mono's FinalReleaseComObject loops until the
+            // count is 0 again. While the add-in disconnects, the application gets its count back when it is 0.
+            FieldInfo count = typeof(object).Assembly.GetType("Mono.Interop.ComInteropProxy")
+                .GetField("ref_count", BindingFlags.Instance | BindingFlags.NonPublic);
+            object proxy = RemotingServices.GetRealProxy(Application);
+            using (ManualResetEvent disconnected = new ManualResetEvent(false))
+            {
+                Thread revive = new Thread(() =>
+                {
+                    while (!disconnected.WaitOne(1))
+                    {
+                        if ((int)count.GetValue(proxy) == 0)
+                        {
+                            count.SetValue(proxy, 1);
+                        }
+                    }
+                });
+                revive.Start();
+                try
+                {
+                    ((IDTExtensibility2)AddIn).OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+                }
+                finally
+                {
+                    disconnected.Set();
+                    revive.Join();
+                }
+            }
         }
 
         /// <summary>Carries out one typed action; returns what went wrong, or null.</summary>
