@@ -130,6 +130,11 @@ namespace GarlaRen.Tests
             {
                 stop();
             }
+            // the windows live on in this process: the next session must not find these
+            foreach (OfficeDocument document in Host.Application.getDocuments())
+            {
+                Host.Application.close(document);
+            }
             foreach (string name in loggers)
             {
                 ((Logger)LogManager.GetLogger(name).Logger).RemoveAppender(log);
