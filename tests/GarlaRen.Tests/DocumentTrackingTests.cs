@@ -91,12 +91,14 @@ namespace GarlaRen.Tests
             }
         }
 
-        [Fact]
-        public void fileEditedIsSentOnlyFromTheSavedState()
+        [Theory]
+        [InlineData("word", ".docx")]
+        [InlineData("excel", ".xlsx")]
+        public void fileEditedIsSentOnlyFromTheSavedState(string program, string extension)
         {
-            using (Session session = new Session("excel").start())
+            using (Session session = new Session(program).start())
             {
-                string a = session.file("a.xlsx");
+                string a = session.file("a" + extension);
                 session.run("open " + a);
                 session.waitFor("FILE_OPENED");
                 session.run("edit " + a);
