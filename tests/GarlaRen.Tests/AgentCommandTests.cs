@@ -140,11 +140,13 @@ namespace GarlaRen.Tests
                 XElement opened = open(session, session.file("a.docx"));
 
                 Assert.Equal("OK", session.Server.processMessage(message(type,
-                    ids(opened) + "<caption>GarlaRen " + type + "</caption><text>The file is locked</text><icon>Warning</icon>" + body)));
+                    ids(opened) + "<caption>GarlaRen " + type + "</caption><text>The file is locked by another user</text><icon>Warning</icon>" + body)));
 
                 Form dialog = waitForDialog("GarlaRen " + type);
                 // Mono's message box answers through its buttons' texts
                 Button button = buttons(dialog).Single(b => b.DialogResult == pressed || b.Text == pressed.ToString());
+                dialog.Invoke(new Action(() => Assert.All(buttons(dialog), b =>
+                    Assert.True(dialog.ClientRectangle.Contains(dialog.RectangleToClient(b.RectangleToScreen(b.ClientRectangle))), b.Text + " lies outside the dialog"))));
                 dialog.Invoke(new Action(button.PerformClick));
                 Session.Assert(() => Application.OpenForms.Count == 0, "the dialog to close");
                 if (answer == null)

@@ -99,6 +99,7 @@ namespace GarlaRen.PipeClient
 
             FlowLayoutPanel panel = new FlowLayoutPanel();
             panel.FlowDirection = FlowDirection.TopDown;
+            panel.WrapContents = false;
             panel.AutoSize = true;
             panel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             panel.Padding = new Padding(10);
@@ -112,6 +113,7 @@ namespace GarlaRen.PipeClient
 
             FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
             buttonPanel.AutoSize = true;
+            buttonPanel.WrapContents = false;
             buttonPanel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Button cancelButton = createButton("cancelButton", cancelButtonText, DialogResult.Cancel);
             buttonPanel.Controls.Add(createButton("lockButton", lockButtonText, DialogResult.OK));

@@ -20,6 +20,7 @@ namespace GarlaRen.PipeClient
 
             FlowLayoutPanel panel = new FlowLayoutPanel();
             panel.FlowDirection = FlowDirection.TopDown;
+            panel.WrapContents = false;
             panel.AutoSize = true;
             panel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             panel.Padding = new Padding(10);
@@ -38,6 +39,7 @@ namespace GarlaRen.PipeClient
 
             FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
             buttonPanel.AutoSize = true;
+            buttonPanel.WrapContents = false;
             buttonPanel.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             buttonPanel.Controls.Add(continueButton);
             buttonPanel.Controls.Add(reloadButton);
