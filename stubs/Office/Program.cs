@@ -154,6 +154,8 @@ namespace OfficeStandIn
                 report(host.run(line));
             }
             host.quit();
+            // Office ends its process here, and with it any thread an add-in left running.
+            Environment.Exit(0);
             return 0;
         }
 
