@@ -235,7 +235,7 @@ namespace GarlaRen.PowerpointHandling
 
         protected override Bitmap getDocumentImage()
         {
-            return GarlaRen.Properties.Resources.ExcelDocumentIcon;
+            return GarlaRen.Properties.Resources.PowerpointDocumentIcon;
         }
 
         protected override int getActiveDocumentIndex()

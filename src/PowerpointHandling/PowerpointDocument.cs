@@ -32,7 +32,7 @@ namespace GarlaRen.PowerpointHandling
             fullName = ppt.FullName;
             this.documentWindow = documentWindow;
             this.windowHandler = windowHandler;
-            clientPipeName = "";
+            clientPipeName = GarlaRen.PipeClient.AgentPipeClient.PIPE_NAME;
             this.logger = logger;
             try
             {
@@ -40,6 +40,7 @@ namespace GarlaRen.PowerpointHandling
                 if (regkey != null)
                 {
                     object obj = regkey.GetValue("DI41");
+                    regkey.Close();
                     clientPipeName = (obj != null) ? obj.ToString() : GarlaRen.PipeClient.AgentPipeClient.PIPE_NAME;
                     logger.Debug("Associated pipe '" + clientPipeName + "' with document id=" + documentWindow.Handle.ToString());
                 }

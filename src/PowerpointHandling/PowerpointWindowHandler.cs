@@ -114,7 +114,7 @@ namespace GarlaRen.PowerpointHandling
                 {
                     try
                     {
-                        pauseevent.WaitOne(); // Throws ThreadInterruptedException if the thread is stopped while paused
+                        pauseevent.WaitOne(); // Throws ThreadInterruptedException if the thread is interrupted while paused
                            
                     }
                     catch (ThreadInterruptedException)
@@ -162,14 +162,17 @@ namespace GarlaRen.PowerpointHandling
                             closeddocs.AddLast(soonrdoc);
                         }
                     }
-                    foreach (PowerpointDocument soonrdoc in closeddocs)
+                    lock (((System.Collections.IList)calrofenDocuments).SyncRoot)
                     {
-                        calrofenDocuments.Remove(soonrdoc);
-                    }
-                    if (calrofenDocuments.Count == 0)
-                    {
-                        appHandler.removeWindowHandler(this);
-                        return;
+                        foreach (PowerpointDocument soonrdoc in closeddocs)
+                        {
+                            calrofenDocuments.Remove(soonrdoc);
+                        }
+                        if (calrofenDocuments.Count == 0)
+                        {
+                            appHandler.removeWindowHandler(this);
+                            return;
+                        }
                     }
                     try
                     {
@@ -252,6 +255,7 @@ namespace GarlaRen.PowerpointHandling
         {
             logger.Info(string.Format("Stopping powerpoint window handler {0}...",WindowID));
             waitevent.Set();
+            pauseevent.Set();
             if (thread != null)
             {
                 if(!thread.Join(5000))

@@ -40,5 +40,10 @@ namespace GarlaRen.Properties
         {
             get { return new Bitmap(16, 16); }
         }
+
+        internal static Bitmap PowerpointDocumentIcon
+        {
+            get { return new Bitmap(16, 16); }
+        }
     }
 }

@@ -1,9 +1,14 @@
 using System;
+using System.IO.Pipes;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml.Linq;
+using GarlaRen.PipeClient;
+using Microsoft.Win32;
 using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GarlaRen.Tests
@@ -65,29 +70,103 @@ namespace GarlaRen.Tests
         [DllImport("user32.dll")]
         private static extern bool DestroyWindow(IntPtr hwnd);
 
+        /// <summary>Destroys the windows of that class, as when they go before the add-in hears of their document.</summary>
+        private static void destroyWindows(string className)
+        {
+            Win32API.EnumChildWindows(IntPtr.Zero, (frame, p) =>
+            {
+                Win32API.EnumChildWindows(frame, (hwnd, q) =>
+                {
+                    StringBuilder name = new StringBuilder(100);
+                    Win32API.GetClassName(hwnd, name, name.Capacity);
+                    return !(name.ToString() == className && DestroyWindow(hwnd));
+                }, IntPtr.Zero);
+                return true;
+            }, IntPtr.Zero);
+        }
+
         [Fact]
         public void aDocumentFoundWithoutItsWindowIsNotTracked()
         {
             using (Session session = new Session("word"))
             {
-                // the document window goes before the add-in hears of the document
-                ((Word.Application)session.Host.Application).DocumentOpen += doc =>
-                    Win32API.EnumChildWindows(IntPtr.Zero, (frame, p) =>
-                    {
-                        Win32API.EnumChildWindows(frame, (hwnd, q) =>
-                        {
-                            StringBuilder name = new StringBuilder(100);
-                            Win32API.GetClassName(hwnd, name, name.Capacity);
-                            return !(name.ToString() == "_WwB" && DestroyWindow(hwnd));
-                        }, IntPtr.Zero);
-                        return true;
-                    }, IntPtr.Zero);
+                ((Word.Application)session.Host.Application).DocumentOpen += doc => destroyWindows("_WwB");
                 session.start();
 
                 session.run("open " + session.file("a.docx"));
 
                 Assert.Empty(session.sent("FILE_OPENED"));
                 Assert.Empty(session.Handler.getWindowHandlers());
+            }
+        }
+
+        [Theory]
+        [InlineData("excel", ".xlsx")]
+        [InlineData("powerpoint", ".pptx")]
+        public void stopEndsTheHandlerOfAWindowWhoseDocumentWasNotFound(string program, string extension)
+        {
+            using (Session session = new Session(program))
+            {
+                // the handler for the main window stays paused: it is resumed only with a document
+                if (program == "excel")
+                    ((Excel.Application)session.Host.Application).WorkbookOpen += wb => destroyWindows("EXCEL7");
+                else
+                    ((PowerPoint.Application)session.Host.Application).PresentationOpen += ppt => destroyWindows("mdiClass");
+                session.start();
+                session.run("open " + session.file("a" + extension));
+                Assert.Empty(session.sent("FILE_OPENED"));
+                var thread = (System.Threading.Thread)Session.field(session.Handler.getWindowHandlers().Single(), "thread");
+
+                session.stop();
+
+                Assert.False(thread.IsAlive);
+            }
+        }
+
+        [Fact]
+        public void withoutTheAgentsKeyDocumentsAreReportedOnTheDefaultPipe()
+        {
+            using (Session session = new Session("word"))
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Calrofen\DI");
+                session.start();
+
+                session.run("open " + session.file("a.docx"));
+
+                Assert.Equal(AgentPipeClient.PIPE_NAME, (string)session.waitFor("FILE_OPENED").Single().Attribute("pipe"));
+            }
+        }
+
+        [Fact]
+        public void aMessageThatFailsToSendLeavesThePipeToTheNext()
+        {
+            string pipe = "garlaren-" + Guid.NewGuid().ToString("N");
+            int accepted = 0;
+            // an agent on the document's pipe; under Mono the message read mode fails once connected
+            var agent = new System.Threading.Thread(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    using (var server = new NamedPipeServerStream(pipe, PipeDirection.InOut, 1, PipeTransmissionMode.Byte))
+                    {
+                        server.WaitForConnection();
+                        System.Threading.Interlocked.Increment(ref accepted);
+                    }
+                }
+            }) { IsBackground = true };
+            agent.Start();
+            using (Session session = new Session("word"))
+            {
+                Registry.SetValue(@"HKEY_CURRENT_USER\Software\Calrofen\DI", "DI41", pipe);
+                session.start();
+                string a = session.file("a.docx");
+                session.run("open " + a);
+                session.waitFor("FILE_OPENED");
+
+                session.run("edit " + a);
+
+                session.waitFor("FILE_EDITED");
+                Session.Assert(() => accepted == 2, "the second message on the agent's pipe");
             }
         }
 

@@ -86,8 +86,13 @@ namespace GarlaRen.Tests
             return log.GetEvents()
                 .Select(e => e.RenderedMessage)
                 .Where(m => m.StartsWith("Sending on pipe ") && m.Contains(marker))
-                // the add-in logs each message less its last character
-                .Select(m => XElement.Parse(m.Substring(m.IndexOf(marker) + marker.Length) + ">"))
+                .Select(m =>
+                {
+                    XElement message = XElement.Parse(m.Substring(m.IndexOf(marker) + marker.Length));
+                    // the pipe it went to
+                    message.SetAttributeValue("pipe", m.Substring(16, m.IndexOf(marker) - 16));
+                    return message;
+                })
                 .Where(x => (string)x.Attribute("type") == type)
                 .ToList();
         }
@@ -139,6 +144,8 @@ namespace GarlaRen.Tests
             {
                 ((Logger)LogManager.GetLogger(name).Logger).RemoveAppender(log);
             }
+            // a test may have changed or removed the agent's key
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Calrofen\DI", "DI41", AgentPipeClient.PIPE_NAME);
             Directory.Delete(folder, true);
         }
     }

@@ -168,29 +168,30 @@ namespace GarlaRen.ExcelHandling
                             documentsToRemove.AddLast(document);
                         }
                     }
-                    foreach (var document in documentsToRemove)
-                        calrofenDocuments.Remove(document);
+                    lock (((System.Collections.IList)calrofenDocuments).SyncRoot)
+                    {
+                        foreach (var document in documentsToRemove)
+                            calrofenDocuments.Remove(document);
 
-                    if (calrofenDocuments.Count == 0)
-                    {
-                        excelAppHandler.removeWindowHandler(this);
-                        return;
-                    }
-                    else
-                    {
-                        try
+                        if (calrofenDocuments.Count == 0)
                         {
-                            if (waitevent.WaitOne(1000))
-                            {
-                                sendFilesClosed();
-                                return;
-                            }
+                            excelAppHandler.removeWindowHandler(this);
+                            return;
                         }
-                        catch (ThreadInterruptedException)
+                    }
+
+                    try
+                    {
+                        if (waitevent.WaitOne(1000))
                         {
                             sendFilesClosed();
                             return;
                         }
+                    }
+                    catch (ThreadInterruptedException)
+                    {
+                        sendFilesClosed();
+                        return;
                     }
                 }
             }
@@ -218,7 +219,10 @@ namespace GarlaRen.ExcelHandling
 
         public IOfficeDocument[] getDocuments()
         {
-            return calrofenDocuments.ToArray();
+            lock (((System.Collections.IList)calrofenDocuments).SyncRoot)
+            {
+                return calrofenDocuments.ToArray();
+            }
         }
 
         public void pause()
@@ -235,6 +239,7 @@ namespace GarlaRen.ExcelHandling
         {
             logger.Info(String.Format("Stopping excel window handler {0}...", WindowID));
             waitevent.Set();
+            pauseevent.Set();
 
             if (thread != null)
             {

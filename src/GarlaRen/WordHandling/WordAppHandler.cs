@@ -168,7 +168,7 @@ namespace GarlaRen.WordHandling
         private bool EnumChildWindowsCallback_DocumentOpened(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder buffer = new StringBuilder(1000);
-            if (Win32API.GetClassName(hwnd, buffer, buffer.Capacity) >=0)
+            if (Win32API.GetClassName(hwnd, buffer, buffer.Capacity) > 0)
             {
                 if ("OpusApp".Equals(buffer.ToString()))
                 {
@@ -178,7 +178,7 @@ namespace GarlaRen.WordHandling
                     EnumChildWindowsData data = gcHandle.Target as EnumChildWindowsData;
 
                     buffer = new StringBuilder(1000);
-                    if (Win32API.GetWindowText(hwnd, buffer, buffer.Capacity) >= 0)
+                    if (Win32API.GetWindowText(hwnd, buffer, buffer.Capacity) > 0)
                     {
                         if (buffer.ToString().StartsWith(data.Name))
                         {

@@ -33,7 +33,7 @@ namespace GarlaRen.WordHandling
             this.documentWindow = documentWindow;
             this.windowHandler = windowHandler;
 
-            this.clientPipeName ="";
+            this.clientPipeName = AgentPipeClient.PIPE_NAME;
             this.logger = logger;
             try
             {
@@ -42,6 +42,7 @@ namespace GarlaRen.WordHandling
                 if (key != null)
                 {
                     Object o = key.GetValue("DI41");
+                    key.Close();
                     this.clientPipeName = o != null ? o.ToString() : AgentPipeClient.PIPE_NAME;
 
                     logger.Debug("Associated pipe '" + this.clientPipeName + "' with document id=" + documentWindow.Handle.ToString());

@@ -32,7 +32,7 @@ namespace GarlaRen.PipeClient
 
         public void queueMessage(String message, String pipeName)
         {
-            logger.Info(string.Format("Sending on pipe {0} message {1}", pipeName, message.Substring(0, Math.Min(2000, message.Length - 1))));
+            logger.Info(string.Format("Sending on pipe {0} message {1}", pipeName, message.Substring(0, Math.Min(2000, message.Length))));
             bool shouldRelease = false;
             if (shutDown)
             {
@@ -84,6 +84,10 @@ namespace GarlaRen.PipeClient
             catch (Exception e)
             {
                 logger.Error(string.Format("Error on pipe {0}, message: {1}", pipeName, e.Message));
+                if (shouldRelease)
+                {
+                    getWriteLock(pipeName).Release();
+                }
             }
         }
 
@@ -140,6 +144,10 @@ namespace GarlaRen.PipeClient
                         }
                         return;
                     }
+                }
+                catch (ThreadInterruptedException)
+                {
+                    break;
                 }
                 catch (Exception) {
                 }

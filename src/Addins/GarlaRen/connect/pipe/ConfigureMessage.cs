@@ -58,7 +58,7 @@ namespace GarlaRen.PipeClient
                             try
                             {
                                 logLevel = LogManager.GetRepository().LevelMap[n.InnerText];
-                                correctSetting = true;
+                                correctSetting = logLevel != null;
                             } catch (Exception)
                             {
                                 logLevel = Level.Info;

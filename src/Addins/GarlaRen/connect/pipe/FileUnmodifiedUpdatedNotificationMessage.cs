@@ -50,6 +50,7 @@ namespace GarlaRen.PipeClient
                     dialog.StartPosition = FormStartPosition.CenterParent;
                     dialog.ShowInTaskbar = false;
                     DialogResult result = window.Window != null ? dialog.ShowDialog(window.Window) : dialog.ShowDialog();
+                    dialog.Dispose();
                     if (DialogResult.Ignore == result)
                     {
                         pipeServer.AgentConnection.sendFileUpdateIgnored(document);
