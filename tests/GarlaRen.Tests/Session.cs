@@ -82,15 +82,15 @@ namespace GarlaRen.Tests
         /// <summary>The messages of that type sent so far, oldest first.</summary>
         public List<XElement> sent(string type)
         {
-            const string marker = " message *";
+            const string sending = "Sending on pipe ", marker = " message *";
             return log.GetEvents()
                 .Select(e => e.RenderedMessage)
-                .Where(m => m.StartsWith("Sending on pipe ") && m.Contains(marker))
+                .Where(m => m.StartsWith(sending) && m.Contains(marker))
                 .Select(m =>
                 {
                     XElement message = XElement.Parse(m.Substring(m.IndexOf(marker) + marker.Length));
                     // the pipe it went to
-                    message.SetAttributeValue("pipe", m.Substring(16, m.IndexOf(marker) - 16));
+                    message.SetAttributeValue("pipe", m.Substring(sending.Length, m.IndexOf(marker) - sending.Length));
                     return message;
                 })
                 .Where(x => (string)x.Attribute("type") == type)
