@@ -1,4 +1,4 @@
-// Stand-in: the PowerPoint type-library declaration the add-in calls and src/PP9.dll lacks (members it calls only).
+// Stand-in: the PowerPoint type-library declaration the add-in calls and src/Office lacks (members it calls only).
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
