@@ -118,7 +118,7 @@ namespace GarlaRen.ExcelHandling
             try
             {
                 enumChildWindowsData.Name = Path.GetFileNameWithoutExtension(Wb.Name);
-                Win32API.EnumChildWindows(windowHWND, EnumChildWindowsCallback_DocumentOpened1, GCHandle.ToIntPtr(gcHandle));
+                Win32API.EnumChildWindows(windowHWND, EnumChildWindowsCallback_ImmediateWindow, GCHandle.ToIntPtr(gcHandle));
 
                 if (enumChildWindowsData.Handle != IntPtr.Zero)
                 {
@@ -131,7 +131,7 @@ namespace GarlaRen.ExcelHandling
                     IntPtr immediateWindowHWND = enumChildWindowsData.Handle;
                     enumChildWindowsData.Handle = IntPtr.Zero;
 
-                    Win32API.EnumChildWindows(immediateWindowHWND, EnumChildWindowsCallback_DocumentOpened2, GCHandle.ToIntPtr(gcHandle));
+                    Win32API.EnumChildWindows(immediateWindowHWND, EnumChildWindowsCallback_DocumentWindow, GCHandle.ToIntPtr(gcHandle));
                     if (enumChildWindowsData.Handle != IntPtr.Zero)
                     {
                         if (logger.IsDebugEnabled)
@@ -159,7 +159,7 @@ namespace GarlaRen.ExcelHandling
             }
         }
 
-        private bool EnumChildWindowsCallback_DocumentOpened1(IntPtr hwnd, IntPtr lParam)
+        private bool EnumChildWindowsCallback_ImmediateWindow(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder buffer = new StringBuilder(1000);
             if (Win32API.GetClassName(hwnd, buffer, buffer.Capacity) > 0)
@@ -178,7 +178,7 @@ namespace GarlaRen.ExcelHandling
             return true;
         }
 
-        private bool EnumChildWindowsCallback_DocumentOpened2(IntPtr hwnd, IntPtr lParam)
+        private bool EnumChildWindowsCallback_DocumentWindow(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder buffer = new StringBuilder(1000);
             if (Win32API.GetClassName(hwnd, buffer, buffer.Capacity) > 0)
@@ -367,8 +367,6 @@ namespace GarlaRen.ExcelHandling
 
             IWindowHandler windowHandler = findWindowHandler(windowHWND);
 
-            IntPtr documentHWNDAux;
-
             if (windowHandler != null)
             {
                 Excel.Workbooks workbooks = ExcelApplication.Workbooks;
@@ -377,22 +375,22 @@ namespace GarlaRen.ExcelHandling
                 {
                     foreach (Excel.Workbook wb in workbooks)
                     {
-                        EnumChildWindowsData1 enumChildWindowsData = new EnumChildWindowsData1();
+                        EnumChildWindowsSearchData enumChildWindowsData = new EnumChildWindowsSearchData();
                         enumChildWindowsData.Name = Path.GetFileNameWithoutExtension(wb.Name);
 
                         GCHandle gcHandle = GCHandle.Alloc(enumChildWindowsData);
 
                         try
                         {
-                            Win32API.EnumChildWindows(windowHWND, EnumChildWindowsCallback_findExcelWorkbook, GCHandle.ToIntPtr(gcHandle));
+                            Win32API.EnumChildWindows(windowHWND, EnumChildWindowsCallback_findImmediateWindow, GCHandle.ToIntPtr(gcHandle));
 
                             if (enumChildWindowsData.HandleOut != IntPtr.Zero)
                             {
-                                IntPtr temp = enumChildWindowsData.HandleOut;
+                                IntPtr immediateWindowHWND = enumChildWindowsData.HandleOut;
                                 enumChildWindowsData.Handle = documentHWND;
                                 enumChildWindowsData.HandleOut = IntPtr.Zero;
 
-                                Win32API.EnumChildWindows(temp, EnumChildWindowsCallback_findExcelWorkbook1, GCHandle.ToIntPtr(gcHandle));
+                                Win32API.EnumChildWindows(immediateWindowHWND, EnumChildWindowsCallback_findWorkbookWindow, GCHandle.ToIntPtr(gcHandle));
                                 if (enumChildWindowsData.HandleOut != IntPtr.Zero)
                                 {
                                     if (logger.IsDebugEnabled && logFound)
@@ -424,7 +422,7 @@ namespace GarlaRen.ExcelHandling
             return null;
         }
 
-        private bool EnumChildWindowsCallback_findExcelWorkbook(IntPtr hwnd, IntPtr lParam)
+        private bool EnumChildWindowsCallback_findImmediateWindow(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder buffer = new StringBuilder(1000);
             if (Win32API.GetClassName(hwnd, buffer, buffer.Capacity) > 0)
@@ -434,7 +432,7 @@ namespace GarlaRen.ExcelHandling
                     GCHandle gcHandle;
 
                     gcHandle = GCHandle.FromIntPtr(lParam);
-                    EnumChildWindowsData1 data = gcHandle.Target as EnumChildWindowsData1;
+                    EnumChildWindowsSearchData data = gcHandle.Target as EnumChildWindowsSearchData;
 
                     data.HandleOut = hwnd;
                     return false;
@@ -443,7 +441,7 @@ namespace GarlaRen.ExcelHandling
             return true;
         }
 
-        private bool EnumChildWindowsCallback_findExcelWorkbook1(IntPtr hwnd, IntPtr lParam)
+        private bool EnumChildWindowsCallback_findWorkbookWindow(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder buffer = new StringBuilder(1000);
             if (Win32API.GetClassName(hwnd, buffer, buffer.Capacity) > 0)
@@ -453,7 +451,7 @@ namespace GarlaRen.ExcelHandling
                     GCHandle gcHandle;
 
                     gcHandle = GCHandle.FromIntPtr(lParam);
-                    EnumChildWindowsData1 data = gcHandle.Target as EnumChildWindowsData1;
+                    EnumChildWindowsSearchData data = gcHandle.Target as EnumChildWindowsSearchData;
 
                     buffer.Clear();
                     if (Win32API.GetWindowText(hwnd, buffer, buffer.Capacity) > 0)
@@ -476,7 +474,7 @@ namespace GarlaRen.ExcelHandling
             public string Name { get; set; }
         }
 
-        private class EnumChildWindowsData1
+        private class EnumChildWindowsSearchData
         {
             public IntPtr Handle { get; set; }
             public IntPtr HandleOut { get; set; }

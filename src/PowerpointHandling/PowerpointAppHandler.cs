@@ -122,14 +122,14 @@ namespace GarlaRen.PowerpointHandling
             try
             {
                 data.Name = ppt.Name;
-                Win32API.EnumChildWindows(windowHWND, new Win32API.Win32Callback(this.EnumChildWindowsCallback_DocumentOpened1), GCHandle.ToIntPtr(dataHandle));
+                Win32API.EnumChildWindows(windowHWND, new Win32API.Win32Callback(this.EnumChildWindowsCallback_ImmediateWindow), GCHandle.ToIntPtr(dataHandle));
                 if (data.Handle != IntPtr.Zero)
                 {
                     if (logger.IsDebugEnabled) logger.Debug(string.Format("Immediate window for presentation '{0}' found, hwnd={1}", ppt.FullName, data.Handle.ToString()));
                     
                     IntPtr immediateHwnd = data.Handle;
                     data.Handle = IntPtr.Zero;
-                    Win32API.EnumChildWindows(immediateHwnd, new Win32API.Win32Callback(this.EnumChildWindowsCallback_DocumentOpened2), GCHandle.ToIntPtr(dataHandle));
+                    Win32API.EnumChildWindows(immediateHwnd, new Win32API.Win32Callback(this.EnumChildWindowsCallback_DocumentWindow), GCHandle.ToIntPtr(dataHandle));
                     if (data.Handle != IntPtr.Zero)
                     {
                         if (logger.IsDebugEnabled) logger.Debug(string.Format("Child document window for presentation '{0}' found, hwnd={1}", ppt.FullName, data.Handle.ToString()));
@@ -151,28 +151,28 @@ namespace GarlaRen.PowerpointHandling
             }
         }
 
-        private Boolean EnumChildWindowsCallback_DocumentOpened1(IntPtr hwnd, IntPtr lParam)
+        private Boolean EnumChildWindowsCallback_ImmediateWindow(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder classText = new StringBuilder(1000);
             if ((Win32API.GetClassName(hwnd, classText, classText.Capacity) > 0) &&
                  "MDIClient".Equals(classText.ToString()))
 
             {
-                var ppt = GCHandle.FromIntPtr(lParam).Target as EnumChildWindowsData;
-                ppt.Handle = hwnd;
+                var data = GCHandle.FromIntPtr(lParam).Target as EnumChildWindowsData;
+                data.Handle = hwnd;
                 return false;
             }
             return true;
         }
 
-        private Boolean EnumChildWindowsCallback_DocumentOpened2(IntPtr hwnd, IntPtr lParam)
+        private Boolean EnumChildWindowsCallback_DocumentWindow(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder classText = new StringBuilder(1000);
             if ((Win32API.GetClassName(hwnd, classText, classText.Capacity) > 0) &&
                  "mdiClass".Equals(classText.ToString()))
             {
-                var ppt = GCHandle.FromIntPtr(lParam).Target as EnumChildWindowsData;
-                ppt.Handle = hwnd;
+                var data = GCHandle.FromIntPtr(lParam).Target as EnumChildWindowsData;
+                data.Handle = hwnd;
                 return false;
             }
             return true;
@@ -329,14 +329,14 @@ namespace GarlaRen.PowerpointHandling
 
         public override void OpenDocument(string filePathName)
         {
-            Presentations otherPres = this.pptApp.Presentations;
+            Presentations presentations = this.pptApp.Presentations;
             try
             {
-                otherPres.Open(filePathName, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
+                presentations.Open(filePathName, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
             }
             finally
             {
-                Marshal.ReleaseComObject(otherPres);
+                Marshal.ReleaseComObject(presentations);
             }
         }
 

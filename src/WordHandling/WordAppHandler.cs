@@ -118,7 +118,7 @@ namespace GarlaRen.WordHandling
                     logger.Debug(string.Format("Finding the main window for document {0}...", Doc.FullName));
                 }
 
-                Win32API.EnumChildWindows(IntPtr.Zero, EnumChildWindowsCallback_DocumentOpened, GCHandle.ToIntPtr(gcHandle));
+                Win32API.EnumChildWindows(IntPtr.Zero, EnumChildWindowsCallback_MainWindow, GCHandle.ToIntPtr(gcHandle));
 
                 if (enumChildWindowsData.Handle != IntPtr.Zero)
                 {
@@ -137,7 +137,7 @@ namespace GarlaRen.WordHandling
                         logger.Debug(string.Format("Finding child document window for document {0}...", Doc.FullName)); 
                     }
                     
-                    Win32API.EnumChildWindows(windowHWND, EnumChildWindowsCallback_DocumentOpened1, GCHandle.ToIntPtr(gcHandle));
+                    Win32API.EnumChildWindows(windowHWND, EnumChildWindowsCallback_DocumentWindow, GCHandle.ToIntPtr(gcHandle));
                     if (enumChildWindowsData.Handle != IntPtr.Zero)
                     {
                         if (logger.IsDebugEnabled)
@@ -165,7 +165,7 @@ namespace GarlaRen.WordHandling
             }
         }
 
-        private bool EnumChildWindowsCallback_DocumentOpened(IntPtr hwnd, IntPtr lParam)
+        private bool EnumChildWindowsCallback_MainWindow(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder buffer = new StringBuilder(1000);
             if (Win32API.GetClassName(hwnd, buffer, buffer.Capacity) > 0)
@@ -201,7 +201,7 @@ namespace GarlaRen.WordHandling
 
         }
 
-        private bool EnumChildWindowsCallback_DocumentOpened1(IntPtr hwnd, IntPtr lParam)
+        private bool EnumChildWindowsCallback_DocumentWindow(IntPtr hwnd, IntPtr lParam)
         {
             StringBuilder buffer = new StringBuilder(1000);
             if (Win32API.GetClassName(hwnd, buffer, buffer.Capacity) > 0)
@@ -358,7 +358,7 @@ namespace GarlaRen.WordHandling
                     GCHandle gcHandle;
 
                     gcHandle = GCHandle.FromIntPtr(lParam);
-                    EnumChildWindowsData1 data = gcHandle.Target as EnumChildWindowsData1;
+                    EnumChildWindowsSearchData data = gcHandle.Target as EnumChildWindowsSearchData;
 
                     buffer.Clear();
                     if (Win32API.GetWindowText(hwnd, buffer, buffer.Capacity) > 0)
@@ -411,7 +411,7 @@ namespace GarlaRen.WordHandling
             public string Name { get; set; }
         }
 
-        private class EnumChildWindowsData1
+        private class EnumChildWindowsSearchData
         {
             public IntPtr Handle { get; set; }
             public IntPtr HandleOut { get; set; }

@@ -28,7 +28,7 @@ namespace GarlaRen.WordHandling
                 {
                     foreach (Word.Document doc in documents)
                     {
-                        EnumChildWindowsData1 enumChildWindowsData = new EnumChildWindowsData1();
+                        EnumChildWindowsSearchData enumChildWindowsData = new EnumChildWindowsSearchData();
                         enumChildWindowsData.Name = Path.GetFileNameWithoutExtension(doc.Name);
                         enumChildWindowsData.Handle = documentHWND;
 
