@@ -122,51 +122,51 @@ namespace GarlaRen.PowerpointHandling
                         sendFilesClosed();
                         return;
                     }
-                    IList<PowerpointDocument> tmpdocuments;
+                    IList<PowerpointDocument> documents;
                     lock (((System.Collections.IList)calrofenDocuments).SyncRoot)
                     {
-                        tmpdocuments = calrofenDocuments.ToList();
+                        documents = calrofenDocuments.ToList();
                     }
                     LinkedList<PowerpointDocument> closeddocs = new LinkedList<PowerpointDocument>();
-                    foreach (PowerpointDocument soonrdoc in tmpdocuments)
+                    foreach (PowerpointDocument document in documents)
                     {
-                        Presentation doc = appHandler.findPresentation(Window.Handle, soonrdoc.Window.Handle);
-                        if(doc != null)
+                        Presentation nativeDocument = appHandler.findPresentation(Window.Handle, document.Window.Handle);
+                        if(nativeDocument != null)
                         {
-                            if(!doc.FullName.Equals(soonrdoc.FullPathName))
+                            if(!nativeDocument.FullName.Equals(document.FullPathName))
                             {
-                                PowerpointDocument old = new PowerpointDocument(soonrdoc);
-                                soonrdoc.updateData(doc, DocumentStatus.STATUS_SAVED);
-                                appHandler.AgentConnection.sendFileSavedAs(old,soonrdoc,Window.Handle);
+                                PowerpointDocument old = new PowerpointDocument(document);
+                                document.updateData(nativeDocument, DocumentStatus.STATUS_SAVED);
+                                appHandler.AgentConnection.sendFileSavedAs(old,document,Window.Handle);
                             }
-                            if (doc.Saved == Office.MsoTriState.msoFalse)
+                            if (nativeDocument.Saved == Office.MsoTriState.msoFalse)
                             {
-                                if (soonrdoc.DocumentStatus == DocumentStatus.STATUS_SAVED)
+                                if (document.DocumentStatus == DocumentStatus.STATUS_SAVED)
                                 {
-                                    appHandler.AgentConnection.sendFileEdited(soonrdoc, Window.Handle);
+                                    appHandler.AgentConnection.sendFileEdited(document, Window.Handle);
                                 }
-                                soonrdoc.DocumentStatus = DocumentStatus.STATUS_EDITED;
+                                document.DocumentStatus = DocumentStatus.STATUS_EDITED;
                             }
                             else
                             {
-                                if (soonrdoc.DocumentStatus == DocumentStatus.STATUS_EDITED)
+                                if (document.DocumentStatus == DocumentStatus.STATUS_EDITED)
                                 {
-                                    soonrdoc.DocumentStatus = DocumentStatus.STATUS_SAVED;
+                                    document.DocumentStatus = DocumentStatus.STATUS_SAVED;
                                 }
                             }
-                            Marshal.ReleaseComObject(doc);
+                            Marshal.ReleaseComObject(nativeDocument);
                         }
                         else
                         {
-                            appHandler.AgentConnection.sendFileClosed(soonrdoc, Window.Handle);
-                            closeddocs.AddLast(soonrdoc);
+                            appHandler.AgentConnection.sendFileClosed(document, Window.Handle);
+                            closeddocs.AddLast(document);
                         }
                     }
                     lock (((System.Collections.IList)calrofenDocuments).SyncRoot)
                     {
-                        foreach (PowerpointDocument soonrdoc in closeddocs)
+                        foreach (PowerpointDocument document in closeddocs)
                         {
-                            calrofenDocuments.Remove(soonrdoc);
+                            calrofenDocuments.Remove(document);
                         }
                         if (calrofenDocuments.Count == 0)
                         {
@@ -222,9 +222,9 @@ namespace GarlaRen.PowerpointHandling
         {
             lock (((System.Collections.IList)calrofenDocuments).SyncRoot)
             {
-                foreach (PowerpointDocument wb in calrofenDocuments)
+                foreach (PowerpointDocument document in calrofenDocuments)
                 {
-                    appHandler.AgentConnection.sendFileClosed(wb, Window.Handle);
+                    appHandler.AgentConnection.sendFileClosed(document, Window.Handle);
                 }
             }
         }
