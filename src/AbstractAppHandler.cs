@@ -82,12 +82,10 @@ namespace GarlaRen
 
         public IWindowHandler[] getWindowHandlers()
         {
-            IWindowHandler[] wh;
             lock (_lock)
             {
-                wh = winhandlers.ToArray<IWindowHandler>();
+                return winhandlers.ToArray<IWindowHandler>();
             }
-            return wh;
         }
 
         public Boolean Running

@@ -267,11 +267,8 @@ namespace GarlaRen.ExcelHandling
 
 
 
-            ExcelWindowHandler windowHandler;
-
-            foreach (var windowHandlerAux in getWindowHandlers())
+            foreach (var windowHandler in getWindowHandlers())
             {
-                windowHandler = (ExcelWindowHandler)windowHandlerAux;
                 windowHandler.resume();
             }
 
@@ -287,11 +284,8 @@ namespace GarlaRen.ExcelHandling
         {
             running = false;
 
-            ExcelWindowHandler windowHandler;
-
-            foreach (var windowHandlerAux in getWindowHandlers())
+            foreach (var windowHandler in getWindowHandlers())
             {
-                windowHandler = (ExcelWindowHandler)windowHandlerAux;
                 windowHandler.stop();
             }
 

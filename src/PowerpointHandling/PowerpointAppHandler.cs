@@ -198,9 +198,8 @@ namespace GarlaRen.PowerpointHandling
 
             ///let each win hadler inform
             ///about opened docs
-            foreach (var wh in this.getWindowHandlers())
+            foreach (var handler in this.getWindowHandlers())
             {
-                PowerpointWindowHandler handler = (PowerpointWindowHandler)wh;
                 handler.resume();
             }
 
@@ -214,9 +213,8 @@ namespace GarlaRen.PowerpointHandling
         {
             this.running = false;
 
-            foreach (var wh in this.getWindowHandlers())
+            foreach (var handler in this.getWindowHandlers())
             {
-                PowerpointWindowHandler handler = (PowerpointWindowHandler)wh;
                 handler.stop();
             }
 

@@ -96,12 +96,10 @@ namespace GarlaRen.PowerpointHandling
         /// <returns></returns>
         public IOfficeDocument[] getDocuments()
         {
-            IOfficeDocument[] tr;
             lock (((System.Collections.IList)calrofenDocuments).SyncRoot)
             {
-                tr = calrofenDocuments.ToArray();
+                return calrofenDocuments.ToArray();
             }
-            return tr;
         }
 
 

@@ -276,11 +276,8 @@ namespace GarlaRen.WordHandling
 
            
 
-            WordWindowHandler windowHandler;
-
-            foreach (var windowHandlerAux in getWindowHandlers())
+            foreach (var windowHandler in getWindowHandlers())
             {
-                windowHandler = (WordWindowHandler)windowHandlerAux;
                 windowHandler.resume();
             }
 
@@ -301,11 +298,8 @@ namespace GarlaRen.WordHandling
 
 
 
-            WordWindowHandler windowHandler;
-
-            foreach (var windowHandlerAux in getWindowHandlers())
+            foreach (var windowHandler in getWindowHandlers())
             {
-                windowHandler = (WordWindowHandler)windowHandlerAux;
                 windowHandler.stop();
             }
 
@@ -337,11 +331,8 @@ namespace GarlaRen.WordHandling
 
         public override IWindowHandler findWindowHandler(IntPtr hwnd)
         {
-            WordWindowHandler windowHandler;
-
-            foreach (var windowHandlerAux in getWindowHandlers())
+            foreach (var windowHandler in getWindowHandlers())
             {
-                windowHandler = (WordWindowHandler)windowHandlerAux;
                 if( windowHandler.Window.Handle.ToInt32().Equals(hwnd.ToInt32()))
                     return windowHandler;
             }
