@@ -30,7 +30,7 @@ namespace GarlaRen
     public partial class Connect : IDTExtensibility2, IRibbonExtensibility
     {
         #region FIELDS
-        public static readonly ILog logger = LogManager.GetLogger("DefaultLogger");
+        public static readonly ILog logger = LogManager.GetLogger(Loggers.LOGGER_DEFAULT);
         private volatile object applicationObject;
         private volatile Object addInInstance;
         private AbstractAppHandler appHandler;

@@ -6,7 +6,7 @@ namespace GarlaRen.PipeClient
 {
     public abstract class AgentMessage
     {
-        public static ILog logger = LogManager.GetLogger("DefaultLogger");
+        public static ILog logger = LogManager.GetLogger(Loggers.LOGGER_DEFAULT);
 
         public OfficeApplicationType Application
         {

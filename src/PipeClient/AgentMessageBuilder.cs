@@ -260,10 +260,10 @@ namespace GarlaRen.PipeClient
             w.WriteEndElement();
         }
 
-        private static void createDocumentIdTag(String hwnd, XmlTextWriter w)
+        private static void createDocumentIdTag(String documentId, XmlTextWriter w)
         {
             w.WriteStartElement("documentId");
-            w.WriteString(hwnd);
+            w.WriteString(documentId);
             w.WriteEndElement();
         }
 

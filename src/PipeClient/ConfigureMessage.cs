@@ -21,10 +21,10 @@ namespace GarlaRen.PipeClient
         {
             public Level LogLevel { get; private set; }
             public string LoggerName { get; private set; }
-            public LogConfig(string Name, Level Level)
+            public LogConfig(string name, Level level)
             {
-                this.LogLevel = Level;
-                this.LoggerName = Name;
+                this.LogLevel = level;
+                this.LoggerName = name;
             }
         }
 
