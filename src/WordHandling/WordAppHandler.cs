@@ -110,8 +110,7 @@ namespace GarlaRen.WordHandling
 
             try
             {
-                enumChildWindowsData.Name = Doc.Name;
-                enumChildWindowsData.Name = Path.GetFileNameWithoutExtension(enumChildWindowsData.Name);
+                enumChildWindowsData.Name = Path.GetFileNameWithoutExtension(Doc.Name);
 
                 if (logger.IsDebugEnabled)
                 {
