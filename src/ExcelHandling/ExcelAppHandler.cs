@@ -235,7 +235,7 @@ namespace GarlaRen.ExcelHandling
         }
 
 
-        #region AbstractOfficeAppHandler abstract methods
+        #region AbstractAppHandler abstract methods
 
         protected override bool isRunning()
         {
